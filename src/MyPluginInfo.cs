@@ -1,0 +1,17 @@
+/*
+ * Holds the plugin's identifier, name and version; the plugin attribute uses the name and version.
+ */
+using BepInEx.Configuration;
+using HarmonyLib;
+using UnityEngine;
+
+namespace MoonApproved
+{
+    public static class MyPluginInfo
+    {
+        public const string PLUGIN_GUID = "MoonApproved";
+        public const string PLUGIN_NAME = "MoonApproved";
+        public const string PLUGIN_VERSION = "1.1.2";
+    }
+
+}
