@@ -44,6 +44,6 @@ public class MoonApproved : BaseUnityPlugin
 
     internal void Unpatch()
     {
-        Harmony?.UnpatchSelf();
+        Harmony?.UnpatchAll(Harmony.Id);
     }
 }
