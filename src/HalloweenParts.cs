@@ -7,15 +7,12 @@
  * HalloweenRefresh.Refresh, which reapplies the parts to objects already in the scene.
  */
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
 using BepInEx.Configuration;
 using HarmonyLib;
-using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace MoonApproved;
 

@@ -1,9 +1,6 @@
 /*
  * Holds the plugin's identifier, name and version; the plugin attribute uses the name and version.
  */
-using BepInEx.Configuration;
-using HarmonyLib;
-using UnityEngine;
 
 namespace MoonApproved
 {
