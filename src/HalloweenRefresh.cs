@@ -94,10 +94,10 @@ internal static class HalloweenRefresh
         {
             // Setup reruns only once a level exists. If it chose a different clip, the private
             // setup flag is cleared; an unchanged clip leaves that flag as Setup left it.
-            var previousClip = Traverse.Create(music).Field<AudioClip>("clip");
-            var original = previousClip.Value;
+            var clip = Traverse.Create(music).Field<AudioClip>("clip");
+            var previousClip = clip.Value;
             music.Setup();
-            if (previousClip.Value != original)
+            if (clip.Value != previousClip)
                 Traverse.Create(music).Field("setup").SetValue(false);
         }
 
@@ -111,11 +111,11 @@ internal static class HalloweenRefresh
         foreach (var valuable in All<EnemyValuable>())
             if (valuable.halloweenPumpkin &&
                 valuable.halloweenPumpkin.gameObject.activeSelf != pumpkinOrbs &&
-                spawned.TryGetValue(valuable, out var orb) && orb.OrbMesh != null)
+                spawned.TryGetValue(valuable, out var state) && state.OrbMesh != null)
             {
                 valuable.halloweenPumpkin.gameObject.SetActive(false);
-                orb.OrbMesh.enabled = true;
-                valuable.outerMeshRenderer = orb.OrbMesh;
+                state.OrbMesh.enabled = true;
+                valuable.outerMeshRenderer = state.OrbMesh;
                 Run(valuable, "HalloweenVisualsSetup");
             }
 
@@ -137,10 +137,10 @@ internal static class HalloweenRefresh
             {
                 // The health Awake is rerun with the enemy. Current health is saved first and
                 // written back afterward, so the rerun leaves it unchanged.
-                var health2 = Traverse.Create(health).Field<int>("healthCurrent");
-                var current = health2.Value;
+                var healthCurrent = Traverse.Create(health).Field<int>("healthCurrent");
+                var current = healthCurrent.Value;
                 Run(health, "Awake");
-                health2.Value = current;
+                healthCurrent.Value = current;
             }
         }
 
